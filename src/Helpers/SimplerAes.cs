@@ -1,0 +1,8 @@
+using System.Security.Cryptography;
+
+namespace BrivoTra.Episerver.AdaptiveImages.Helpers
+{
+    internal class SimplerAes
+    {
+    }
+}

@@ -83,7 +83,7 @@ namespace BrivoTra.Episerver.AdaptiveImages.Controllers
                     TinyMce = new
                     {
                         PluginName = AddonTinyMceSettings.PluginName,
-                        BlockContentTypeId = AddonTinyMceSettings.BlockContentTypeId,
+                        BlockContentTypeId = AddonTinyMceSettings.BlockContentTypeId ?? AddonSettings.TinyMceAdaptiveImageBlockContentTypeId,
                         ConversionBehavior = AddonTinyMceSettings.ImageConversionBehavior.ToString()
                     }
                 },

@@ -16,7 +16,11 @@ namespace BrivoTra.Episerver.AdaptiveImages.Core
         /// <summary>
         /// The small form factor.
         /// </summary>
-        Small = 4
+        Small = 4,
+        /// <summary>
+        /// All three form factors.
+        /// </summary>
+        All = Large | Medium | Small
     }
 
     /// <summary>

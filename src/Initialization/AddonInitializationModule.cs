@@ -1,11 +1,11 @@
 using EPiServer.Cms.Shell;
 using EPiServer.Framework;
 using EPiServer.Framework.Initialization;
-using EPiServer.Shell.IO;
 using System.Web.Mvc;
 using System.Web.Routing;
 using EPiServer.ServiceLocation;
 using EPiServer.Web;
+using BrivoTra.Episerver.AdaptiveImages.Configuration;
 using BrivoTra.Episerver.AdaptiveImages.Providers;
 using BrivoTra.Episerver.AdaptiveImages.Shell;
 using System.Globalization;
@@ -119,7 +119,7 @@ namespace BrivoTra.Episerver.AdaptiveImages.Initialization
 
         private void SetMediaWidgetVisibility()
         {
-            if (!ImageProviderFactory.Instance.List().Any(x => x.ShouldBeIncludedInMediaWidget()))
+            if (AddonSettings.HideMediaComponent || !ImageProviderFactory.Instance.List().Any(x => x.ShouldBeIncludedInMediaWidget()))
             {
                 var def = ServiceLocator.Current.GetInstance<IComponentManager>().GetComponentDefinition(typeof(MediaWidgetComponent).FullName);
                 def.AllowedRoles.Clear();

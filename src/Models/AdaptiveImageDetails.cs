@@ -24,7 +24,7 @@ namespace BrivoTra.Episerver.AdaptiveImages.Models
 #pragma warning disable 618
                 // Reads from the property collection once it has entries, so values stored on a
                 // loaded block win; an unbacked instance falls back to the private field.
-                var provider = Property != null && Property.Any() ? GetPropertyValue(x => x.Provider) : _provider;
+                var provider = Property != null && Property.Any() ? this.GetPropertyValue(x => x.Provider) : _provider;
 #pragma warning restore 618
                 // Blank or whitespace-only values count as unset: an empty stored provider yields
                 // the default, and null only when no default name is configured.
@@ -35,7 +35,7 @@ namespace BrivoTra.Episerver.AdaptiveImages.Models
 #pragma warning disable 618
                 if (Property != null && Property.Any())
                 {
-                    SetPropertyValue(x => x.Provider, value);
+                    this.SetPropertyValue(x => x.Provider, value);
                 }
 #pragma warning restore 618
                 // The field is always written too, so a later read without properties still sees

@@ -256,6 +256,8 @@ namespace BrivoTra.Episerver.AdaptiveImages.Rendering
             // the img fallback has to come after the sources.
             foreach (FormFactor formFactorImageType in Enum.GetValues(typeof(FormFactor)))
             {
+                if (formFactorImageType == FormFactor.All) continue;
+
                 // Each FormFactor member name must match a property on the image type, or GetValue
                 // fails on a null property.
                 var property = image.GetType().GetProperty(formFactorImageType.ToString());

@@ -40,7 +40,7 @@ namespace BrivoTra.Episerver.AdaptiveImages.Rendering
             this.Thumbnail = thumbnail;
             this.AlternateText = singleImage.AlternateText;
             
-            if ((this.Cropping.HasValue && this.Cropping.Width != this.Image.Width) || this.Cropping.Height != this.Image.Height)
+            if (this.Cropping.HasValue && (this.Cropping.Width != this.Image.Width || this.Cropping.Height != this.Image.Height))
             {
                 this.Cropped = true;
             }

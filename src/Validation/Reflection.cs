@@ -32,7 +32,7 @@ namespace BrivoTra.Episerver.AdaptiveImages.Validation
         /// Walks a chain such as x =&gt; x.A.B from the outer member inwards, yielding B and then
         /// A.
         /// </summary>
-        internal static IEnumerable<MemberInfo> GetMembers<T, U>(Expression<Func<T, U>> func)
+        internal static IEnumerable<MemberInfo> GetMembers<T, U>(this Expression<Func<T, U>> func)
         {
             var memberExp = func.Body as MemberExpression;
 

@@ -107,6 +107,11 @@ namespace BrivoTra.Episerver.AdaptiveImages.Validation
                 // Large|Small with only Large set reports Small.
                 foreach (FormFactor value in Enum.GetValues(typeof(FormFactor)))
                 {
+                    if (value == FormFactor.All)
+                    {
+                        continue;
+                    }
+
                     var formFactorPropertyName = value.ToString();
                     var image = adaptiveImage[formFactorPropertyName] as SingleImage;
 

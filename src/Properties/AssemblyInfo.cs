@@ -1,0 +1,4 @@
+using System.Reflection;
+
+[assembly: AssemblyVersion(AssemblyConstants.Version)]
+[assembly: AssemblyFileVersion(AssemblyConstants.Version)]

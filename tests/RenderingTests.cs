@@ -1,3 +1,5 @@
+using System.IO;
+using System.Web.Mvc;
 using BrivoTra.Episerver.AdaptiveImages.Core;
 using BrivoTra.Episerver.AdaptiveImages.Models;
 using BrivoTra.Episerver.AdaptiveImages.Rendering;
@@ -7,6 +9,55 @@ namespace BrivoTra.Episerver.AdaptiveImages.Tests
 {
     public class RenderingTests
     {
+        private class ViewDataContainer : IViewDataContainer
+        {
+            public ViewDataDictionary ViewData { get; set; }
+        }
+
+        /// <summary>
+        /// The HtmlHelper of a view whose model is the page.
+        /// </summary>
+        internal static HtmlHelper<T> Html<T>(T model)
+        {
+            var viewData = new ViewDataDictionary<T>(model);
+            return new HtmlHelper<T>(new ViewContext { ViewData = viewData, Writer = new StringWriter() }, new ViewDataContainer { ViewData = viewData });
+        }
+
+        [Fact]
+        public void RenderSingleImage_CropsToThePropertysProportions_WithWidthQualityAndLazyLoading()
+        {
+            var page = new ArticlePage { Teaser = new SingleImage(Site.B.ContentLink) { AlternateText = "B" } };
+            var html = Html(page);
+            var id = Site.B.ContentGuid;
+
+            Assert.StartsWith($"<img alt=\"B\" src=\"/AdaptiveImages/episerver/{id}/b.jpg?cropTop=0&amp;cropRight=800&amp;cropBottom=450&amp;cropLeft=0&amp;stamp=", html.RenderSingleImage(x => x.Teaser).ToHtmlString());
+            Assert.Equal(html.RenderSingleImage(x => x.Teaser).ToHtmlString(), html.RenderImage(x => x.Teaser).ToHtmlString());
+
+            var sized = html.RenderSingleImage(x => x.Teaser, width: 400, quality: 80, lazyLoad: true).ToHtmlString();
+            Assert.Contains("?width=400&amp;height=225&amp;cropTop=0&amp;cropRight=800&amp;cropBottom=450&amp;cropLeft=0&amp;quality=80&amp;stamp=", sized);
+            Assert.Contains("loading=\"lazy\"", sized);
+            Assert.DoesNotContain("quality", html.RenderSingleImage(x => x.Teaser, quality: 120).ToHtmlString());
+
+            Assert.Equal("", Html(new ArticlePage { Teaser = new SingleImage() }).RenderSingleImage(x => x.Teaser).ToHtmlString());
+        }
+
+        [Fact]
+        public void RenderAdaptiveImage_GivesASourcePerFormFactorWithBreakpoints_AndLeavesOutUnsetOnes()
+        {
+            var page = new ArticlePage { Banner = new AdaptiveImage(Site.A.ContentLink) };
+            var html = Html(page);
+
+            var picture = html.RenderAdaptiveImage(x => x.Banner).ToHtmlString();
+            Assert.StartsWith("<picture data-epi-property-name=\"Banner\"><source alt=\"\" srcset=\"/AdaptiveImages/episerver/", picture);
+            Assert.Matches("<source alt=\"\" srcset=\"[^\"]*a.jpg\\?stamp=[0-9a-f]+\" media=\"\\(min-width: 980px\\)\" />", picture);
+            Assert.Matches("<source alt=\"\" srcset=\"[^\"]*\\?width=979&amp;height=551&amp;stamp=[0-9a-f]+\" media=\"\\(min-width: 768px\\) and \\(max-width: 979px\\)\" />", picture);
+            Assert.Matches("<img alt=\"\" src=\"[^\"]*\\?width=767&amp;height=431&amp;stamp=[0-9a-f]+\"></img>\\s*</picture>$", picture);
+            Assert.Equal(picture, html.RenderImages(x => x.Banner).ToHtmlString());
+
+            page.Banner.Medium = new SingleImage();
+            Assert.DoesNotContain("max-width", html.RenderAdaptiveImage(x => x.Banner).ToHtmlString());
+        }
+
         [Fact]
         public void ImageRenderSettings_CropsAnUncroppedImageToTheGivenProportions()
         {

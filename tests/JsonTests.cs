@@ -33,6 +33,11 @@ namespace BrivoTra.Episerver.AdaptiveImages.Tests
             Assert.True(read.Equals(adaptiveImage));
             Assert.Equal(adaptiveImage.ToJson(), JsonConvert.SerializeObject(read, new AdaptiveImageConverter()));
 
+            var asset = new { Width = 1, filename = "a.jpg" };
+            Assert.Equal("{\"width\":1,\"filename\":\"a.jpg\"}", JsonConvert.SerializeObject(asset, new JsonSerializerSettings { ContractResolver = new CamelCaseContractResolver() }));
+            Assert.Equal("{\"Width\":1,\"Filename\":\"a.jpg\"}", JsonConvert.SerializeObject(asset, new JsonSerializerSettings { ContractResolver = new TitleCaseContractResolver() }));
+            Assert.Equal("{\"width\":1,\"filename\":\"a.jpg\"}", JsonConvert.SerializeObject(asset, new JsonSerializerSettings { ContractResolver = new LowerCaseContractResolver() }));
+
             var list = new SingleImageList { Value = "[{\"image\":" + camel.ToJson() + "}]" };
             Assert.True(list.List[0].Image.Equals(camel));
         }

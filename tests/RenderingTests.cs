@@ -59,6 +59,23 @@ namespace BrivoTra.Episerver.AdaptiveImages.Tests
         }
 
         [Fact]
+        public void CropSettings_AreTheImagesFractionsInPixels_AndNarrowAboutTheirCentre()
+        {
+            var image = new SingleImage { Id = "a", Provider = "episerver", Width = 1600, Height = 900 };
+            Assert.False(image.GetCropSettings().HasValue);
+            Assert.False(new CropSettings { Top = 10, Left = 10 }.HasValue);
+
+            image.Top = 0.5;
+            var crop = image.GetCropSettings();
+            Assert.Equal((450, 0, 900, 1600), (crop.Top.Value, crop.Left.Value, crop.Bottom.Value, crop.Right.Value));
+            Assert.True(crop.WouldAffectImage(image));
+            Assert.False(new CropSettings { Bottom = 900, Right = 1600 }.WouldAffectImage(image));
+
+            crop.TweakTo(new Proportions(1, 1));
+            Assert.Equal((450, 575, 900, 1025), (crop.Top.Value, crop.Left.Value, crop.Bottom.Value, crop.Right.Value));
+        }
+
+        [Fact]
         public void ImageRenderSettings_CropsAnUncroppedImageToTheGivenProportions()
         {
             var image = new SingleImage { Id = "a", Provider = "episerver", Width = 1600, Height = 900 };

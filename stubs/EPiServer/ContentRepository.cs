@@ -133,7 +133,7 @@ namespace EPiServer
 
         public bool IsPublished(IContent content) => !ContentReference.IsNullOrEmpty(content.ContentLink) && _content.ContainsKey(content.ContentLink.ID);
 
-        public ContentType Load<T>() => new ContentType { ModelType = typeof(T), Name = typeof(T).Name };
+        public ContentType Load<T>() => new ContentType { ModelType = typeof(T) };
 
         /// <summary>
         /// A usage per stored content item and language with a property of the type, directly or
@@ -180,7 +180,6 @@ namespace EPiServer.DataAbstraction
 {
     public class ContentType
     {
-        public string Name { get; set; }
         public Type ModelType { get; set; }
     }
 

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Xml.Linq;
@@ -17,7 +16,6 @@ namespace EPiServer.ServiceLocation
     public interface IServiceLocator
     {
         T GetInstance<T>();
-        object GetInstance(Type serviceType);
         bool TryGetExistingInstance<T>(out T instance);
     }
 
@@ -41,11 +39,9 @@ namespace EPiServer.ServiceLocation
             return this;
         }
 
-        public T GetInstance<T>() => (T)GetInstance(typeof(T));
-
-        public object GetInstance(Type serviceType) => _instances.TryGetValue(serviceType, out var instance)
-            ? instance
-            : throw new InvalidOperationException($"No instance of '{serviceType}' is registered");
+        public T GetInstance<T>() => _instances.TryGetValue(typeof(T), out var instance)
+            ? (T)instance
+            : throw new InvalidOperationException($"No instance of '{typeof(T)}' is registered");
 
         public bool TryGetExistingInstance<T>(out T instance)
         {
@@ -163,8 +159,6 @@ namespace EPiServer.Framework.Initialization
 
             _modules.ForEach(m => m.Initialize(this));
         }
-
-        public void Uninitialize() => Enumerable.Reverse(_modules).ToList().ForEach(m => m.Uninitialize(this));
     }
 
     public class ServiceLocationHelper

@@ -11,6 +11,7 @@ using EPiServer.DataAbstraction;
 using EPiServer.Framework.Initialization;
 using EPiServer.Globalization;
 using EPiServer.ServiceLocation;
+using EPiServer.SpecializedProperties;
 using EPiServer.Shell.ViewComposition;
 using Xunit;
 
@@ -42,6 +43,15 @@ namespace BrivoTra.Episerver.AdaptiveImages.Tests
             var banner = (AdaptiveImage)swedish.Property["Banner"].Value;
             Assert.Equal(Site.B.ContentGuid.ToString(), banner.Large.Id);
             Assert.Equal("English", banner.Large.AlternateText);
+
+            var image = new AdaptiveImage(Site.A.ContentLink);
+            Assert.Same(image, new PropertyBlock<AdaptiveImage> { Block = image }.Value);
+            Assert.Same(image.Large, new PropertyBlock<SingleImage> { Block = image.Large }.Value);
+
+            var photo = new Photo { Name = "c.jpg", Thumbnail = new SingleImage(Site.B.ContentLink), Crops = new AdaptiveImage(Site.B.ContentLink) };
+            Site.Repository.Publish(photo);
+            Assert.Equal(Site.B.ContentGuid.ToString(), ((SingleImage)photo.Property["Thumbnail"].Value).Id);
+            Assert.Equal(Site.B.ContentGuid.ToString(), ((AdaptiveImage)photo.Property["Crops"].Value).Large.Id);
         }
 
         [Fact]

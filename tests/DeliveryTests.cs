@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Web;
 using System.Web.Mvc;
+using BrivoTra.Episerver.AdaptiveImages.Configuration;
 using BrivoTra.Episerver.AdaptiveImages.Controllers;
 using BrivoTra.Episerver.AdaptiveImages.Delivery;
 using Xunit;
@@ -37,6 +38,17 @@ namespace BrivoTra.Episerver.AdaptiveImages.Tests
             }
 
             Assert.Equal(403, ((HttpStatusCodeResult)Request(url.Replace("width=150", "width=1500"))).StatusCode);
+
+            var key = AddonSettings.ImageRequestHashKey;
+            AddonSettings.ImageRequestHashKey = "another site's key";
+            try
+            {
+                Assert.Equal(403, ((HttpStatusCodeResult)Request(url)).StatusCode);
+            }
+            finally
+            {
+                AddonSettings.ImageRequestHashKey = key;
+            }
         }
 
         [Fact]

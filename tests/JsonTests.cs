@@ -33,6 +33,14 @@ namespace BrivoTra.Episerver.AdaptiveImages.Tests
             Assert.True(read.Equals(adaptiveImage));
             Assert.Equal(adaptiveImage.ToJson(), JsonConvert.SerializeObject(read, new AdaptiveImageConverter()));
 
+            var edges = JsonConvert.DeserializeObject<SingleImage>("{\"top\":0,\"left\":0.25,\"bottom\":1,\"right\":1}", new SingleImageConverter());
+            Assert.Equal(new double?[] { 0, 0.25, 1, 1 }, new[] { edges.Top, edges.Left, edges.Bottom, edges.Right });
+
+            var largeOnly = JsonConvert.DeserializeObject<AdaptiveImage>("{\"large\":" + camel.ToJson() + "}", new AdaptiveImageConverter());
+            Assert.True(largeOnly.Large.Equals(camel));
+            Assert.Null(largeOnly.Medium);
+            Assert.Contains("\"medium\":{\"alternateText\":null,", largeOnly.ToJson());
+
             var asset = new { Width = 1, filename = "a.jpg" };
             Assert.Equal("{\"width\":1,\"filename\":\"a.jpg\"}", JsonConvert.SerializeObject(asset, new JsonSerializerSettings { ContractResolver = new CamelCaseContractResolver() }));
             Assert.Equal("{\"Width\":1,\"Filename\":\"a.jpg\"}", JsonConvert.SerializeObject(asset, new JsonSerializerSettings { ContractResolver = new TitleCaseContractResolver() }));

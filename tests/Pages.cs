@@ -34,4 +34,15 @@ namespace BrivoTra.Episerver.AdaptiveImages.Tests
         [RequiredImage(FormFactor = FormFactor.Large | FormFactor.Small, AlternateText = false)]
         public virtual AdaptiveImage Hero { get; set; }
     }
+
+    /// <summary>
+    /// A media type with image properties; media has no language branches.
+    /// </summary>
+    [ContentType(GUID = "6d90be55-6789-4d11-9032-b4dbad294723")]
+    public class Photo : ImageData
+    {
+        public virtual SingleImage Thumbnail { get; set; }
+
+        public virtual AdaptiveImage Crops { get; set; }
+    }
 }

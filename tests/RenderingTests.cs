@@ -87,6 +87,14 @@ namespace BrivoTra.Episerver.AdaptiveImages.Tests
             settings.ResizeToWidth(150);
             Assert.Equal(150, settings.Dimensions.Width);
             Assert.Equal(150, settings.Dimensions.Height);
+
+            var wide = new ImageRenderSettings(image).ResizeToWidth(800).Crop(new Proportions(1, 1), towardsCenter: true);
+            Assert.Equal((0, 350, 900, 1250), (wide.Cropping.Top.Value, wide.Cropping.Left.Value, wide.Cropping.Bottom.Value, wide.Cropping.Right.Value));
+            Assert.Equal((450, 450), (wide.Dimensions.Width, wide.Dimensions.Height));
+
+            var tall = new ImageRenderSettings(new SingleImage { Id = "b", Provider = "episerver", Width = 800, Height = 1200 }).ResizeToWidth(400).Crop(new Proportions(1, 1), towardsCenter: true);
+            Assert.Equal((200, 0, 1000, 800), (tall.Cropping.Top.Value, tall.Cropping.Left.Value, tall.Cropping.Bottom.Value, tall.Cropping.Right.Value));
+            Assert.Equal((400, 400), (tall.Dimensions.Width, tall.Dimensions.Height));
         }
     }
 }

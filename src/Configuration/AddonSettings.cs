@@ -89,6 +89,12 @@ namespace BrivoTra.Episerver.AdaptiveImages.Configuration
         /// </summary>
         public static bool RenderAccordingToSizeConstraintByDefault = true;
 
+        /// <summary>
+        /// The secret key that image request hashes (the stamp of an image url) are made with. A new one is made at each start,
+        /// so give every server of a site the same value.
+        /// </summary>
+        public static string ImageRequestHashKey = Guid.NewGuid().ToString("N");
+
     }
 
 }

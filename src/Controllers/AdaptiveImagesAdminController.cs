@@ -119,14 +119,13 @@ namespace BrivoTra.Episerver.AdaptiveImages.Controllers
                 var props = content.Property.Where(x => typeof(AdaptiveImage).IsAssignableFrom(x.PropertyValueType));
                 foreach (var prop in props)
                 {
-                    // Assumes the property holds a non-null AdaptiveImage with non-null Large,
-                    // Medium and Small.
+                    // An unset AdaptiveImage, or an unset Large, Medium or Small, matches nothing.
                     var adaptiveImage = (AdaptiveImage)prop.Value;
                     // An empty imageId matches every image from the provider; one entry is added
                     // per property, however many sizes match.
-                    if ((adaptiveImage.Large.Provider == provider && (string.IsNullOrEmpty(imageId) || adaptiveImage.Large.Id == imageId)) ||
-                        (adaptiveImage.Medium.Provider == provider && (string.IsNullOrEmpty(imageId) || adaptiveImage.Medium.Id == imageId)) ||
-                        (adaptiveImage.Small.Provider == provider && (string.IsNullOrEmpty(imageId) || adaptiveImage.Small.Id == imageId)))
+                    if ((adaptiveImage?.Large?.Provider == provider && (string.IsNullOrEmpty(imageId) || adaptiveImage.Large.Id == imageId)) ||
+                        (adaptiveImage?.Medium?.Provider == provider && (string.IsNullOrEmpty(imageId) || adaptiveImage.Medium.Id == imageId)) ||
+                        (adaptiveImage?.Small?.Provider == provider && (string.IsNullOrEmpty(imageId) || adaptiveImage.Small.Id == imageId)))
                     {
                         r.Content.Add(new ContentUseDetails
                         {

@@ -1,6 +1,7 @@
 using System;
 using System.Security.Cryptography;
 using System.Text;
+using BrivoTra.Episerver.AdaptiveImages.Configuration;
 
 namespace BrivoTra.Episerver.AdaptiveImages.Helpers
 {
@@ -10,7 +11,7 @@ namespace BrivoTra.Episerver.AdaptiveImages.Helpers
     internal static class CryptoUtil
     {
         /// <summary>
-		/// Generates a SHA1 hash of a get request for an adaptive image
+		/// Generates a SHA1 hash, keyed with AddonSettings.ImageRequestHashKey, of a get request for an adaptive image
 		/// </summary>
         public static string GenerateAdaptiveImageRequestHash(
             string provider,
@@ -37,12 +38,12 @@ namespace BrivoTra.Episerver.AdaptiveImages.Helpers
         }
 
         /// <summary>
-		/// Generates a SHA1 hash for a string input
+		/// Generates a keyed SHA1 hash (HMAC) for a string input
 		/// </summary>
         private static string GenerateHash(string input)
         {
             var bytes = Encoding.ASCII.GetBytes(input ?? string.Empty);
-            bytes = SHA1.Create().ComputeHash(bytes);
+            bytes = new HMACSHA1(Encoding.UTF8.GetBytes(AddonSettings.ImageRequestHashKey)).ComputeHash(bytes);
 
             var sb = new StringBuilder(40);
 
@@ -55,7 +56,7 @@ namespace BrivoTra.Episerver.AdaptiveImages.Helpers
         }
 
         /// <summary>
-		/// Validates parameters against a provided SHA1 hash
+		/// Validates parameters against a provided keyed SHA1 hash
 		/// </summary>
         public static bool IsValidAdaptiveImageRequestHash(
             string hash,

@@ -34,7 +34,7 @@ namespace BrivoTra.Episerver.AdaptiveImages.Initialization
         public AdaptiveImage GetValue(PropertyBlock<AdaptiveImage> propertyData, Type returnType)
         {
             // PropertyData parent will be null when property is first saved / "has been added" to the content type
-            ContentReference parentLink = propertyData.Parent.OwnerLink;
+            ContentReference parentLink = propertyData.Parent?.OwnerLink;
             if (ContentReference.IsNullOrEmpty(parentLink))
             {
                 return propertyData.Block;
@@ -59,8 +59,9 @@ namespace BrivoTra.Episerver.AdaptiveImages.Initialization
                 return propertyData.Block;
             }
 
+            // Content without language branches has no master language to fall back to.
             // Setting 'always return original value from master language' is set to true, to avoid infinite recursion loop
-            if (ContentLanguage.PreferredCulture.Equals(locale.MasterLanguage))
+            if (locale == null || ContentLanguage.PreferredCulture.Equals(locale.MasterLanguage))
             {
                 return propertyData.Block;
             }

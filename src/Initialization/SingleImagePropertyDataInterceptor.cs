@@ -42,7 +42,7 @@ namespace BrivoTra.Episerver.AdaptiveImages.Initialization
                 return propertyData.Block;
             }
 
-            ContentReference parentLink = propertyData.Parent.OwnerLink;
+            ContentReference parentLink = propertyData.Parent?.OwnerLink;
 
             if (ContentReference.IsNullOrEmpty(parentLink))
             {
@@ -68,8 +68,9 @@ namespace BrivoTra.Episerver.AdaptiveImages.Initialization
                 return propertyData.Block;
             }
 
+            // Content without language branches has no master language to fall back to.
             // Setting 'always return original value from master language' is set to true, to avoid infinite recursion loop
-            if (ContentLanguage.PreferredCulture.Equals(locale.MasterLanguage))
+            if (locale == null || ContentLanguage.PreferredCulture.Equals(locale.MasterLanguage))
             {
                 return propertyData.Block;
             }

@@ -10,7 +10,7 @@ namespace BrivoTra.Episerver.AdaptiveImages.Models
     /// <summary>
     /// Hidden from edit mode.
     /// </summary>
-    [ContentType(GUID = "bb4ba9aa-aa76-4167-91af-9e1f297076fb", AvailableInEditMode = false)]
+    [ContentType(GUID = "d534cfdb-2940-4f79-a565-1edd69fb2955", AvailableInEditMode = false)]
     public class AdaptiveImageDetails : BlockData
     {
         private string _provider;

@@ -13,7 +13,7 @@ namespace BrivoTra.Episerver.AdaptiveImages.Models
     /// stored blocks bound to this type.
     /// </summary>
     [ContentType(
-        GUID = "084d5e4f-4885-45bf-93de-9c0ea56116a9",
+        GUID = "d1b285d0-a22d-45e6-bd3d-23eed0d5bd7d",
         AvailableInEditMode = false,
         GroupName = "AdaptiveImages")]
     public class TinyMceAdaptiveImage : BlockData, IAdaptiveImage

@@ -171,7 +171,7 @@ namespace BrivoTra.Episerver.AdaptiveImages.Rendering
                 }
             }
 
-            var top = offset ?? (towardsCenter ? (this.Dimensions.Height - height) / 2 : 0);
+            var top = offset ?? (towardsCenter ? ((this.Resized ? this.Image.Height : this.Dimensions.Height) - height) / 2 : 0);
             
             this.Cropping.Top = top;
             this.Cropping.Bottom = top + height;
@@ -182,10 +182,10 @@ namespace BrivoTra.Episerver.AdaptiveImages.Rendering
                 _resizeHeight = Math.Min(resizedHeight, this.Image.Height);
             }
 
-            // A zero Right is treated as unset and widened to the full current width.
+            // A zero Right is treated as unset and widened to the full current width, in source pixels.
             if (this.Cropping.Right == null || this.Cropping.Right == 0)
             {
-                this.Cropping.Right = this.Dimensions.Width;
+                this.Cropping.Right = this.Resized ? this.Image.Width : this.Dimensions.Width;
             }
 
             if (this.Cropping.Left == null)
@@ -221,7 +221,7 @@ namespace BrivoTra.Episerver.AdaptiveImages.Rendering
                 }
             }
 
-            var left = offset ?? (towardsCenter ? (this.Dimensions.Width - width) / 2 : 0);
+            var left = offset ?? (towardsCenter ? ((this.Resized ? this.Image.Width : this.Dimensions.Width) - width) / 2 : 0);
 
             this.Cropping.Left = left;
             this.Cropping.Right = left + width;
@@ -233,7 +233,7 @@ namespace BrivoTra.Episerver.AdaptiveImages.Rendering
 
             if (this.Cropping.Bottom == null || this.Cropping.Bottom == 0)
             {
-                this.Cropping.Bottom = this.Dimensions.Height;
+                this.Cropping.Bottom = this.Resized ? this.Image.Height : this.Dimensions.Height;
             }
 
             if (this.Cropping.Top == null)

@@ -144,6 +144,16 @@ namespace EPiServer.Core
     {
         internal Func<object> Getter;
         internal Action<object> Setter;
+        private object _value;
+
+        /// <summary>
+        /// A property made on its own, in no collection yet, holds its own value.
+        /// </summary>
+        public PropertyData()
+        {
+            Getter = () => _value;
+            Setter = v => _value = v;
+        }
 
         public string Name { get; internal set; }
 

@@ -1,5 +1,6 @@
 // Stand-in for the CMS's API: the service locator, the initialization engine that runs the
-// [InitializableModule] classes of the given assemblies, logging and localization.
+// [InitializableModule] classes of the given assemblies and registers their content types, logging
+// and localization.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -7,6 +8,7 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Xml.Linq;
+using EPiServer.DataAnnotations;
 using EPiServer.Framework.Initialization;
 using EPiServer.Globalization;
 using EPiServer.ServiceLocation;
@@ -139,6 +141,14 @@ namespace EPiServer.Framework.Initialization
 
             types.ForEach(Visit);
             _modules.AddRange(ordered.Select(t => (IInitializableModule)Activator.CreateInstance(t)));
+
+            // The CMS registers content types by their GUIDs, and refuses to start where two types share one.
+            var shared = Assemblies.SelectMany(a => a.GetTypes()).Where(t => t.IsDefined(typeof(ContentTypeAttribute), false))
+                .GroupBy(t => Guid.Parse(t.GetCustomAttribute<ContentTypeAttribute>().GUID)).FirstOrDefault(g => g.Count() > 1);
+            if (shared != null)
+            {
+                throw new InvalidOperationException($"The content types {string.Join(", ", shared)} share the GUID {shared.Key}");
+            }
         }
 
         public IList<Assembly> Assemblies { get; }

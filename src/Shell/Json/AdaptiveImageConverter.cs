@@ -39,12 +39,12 @@ namespace BrivoTra.Episerver.AdaptiveImages.Shell.Json
             var small = token.Small ?? token.small;
 
       
-            // Each missing variant is passed to SingleImageConverter.Parse as null.
+            // A missing variant is left null.
             var model = new AdaptiveImages.Models.AdaptiveImage
             {
-                Large = SingleImageConverter.Parse(large),
-                Medium = SingleImageConverter.Parse(medium),
-                Small = SingleImageConverter.Parse(small),
+                Large = large != null ? SingleImageConverter.Parse(large) : null,
+                Medium = medium != null ? SingleImageConverter.Parse(medium) : null,
+                Small = small != null ? SingleImageConverter.Parse(small) : null,
             };
 
 
@@ -68,12 +68,12 @@ namespace BrivoTra.Episerver.AdaptiveImages.Shell.Json
             {
                 writer.WritePropertyName(FormatPropertyName(imageSize));
                 writer.WriteStartObject();
-                // A null variant fails at GetType on line 69, since nothing checks it.
+                // A null variant is written with null fields.
                 var singleImage = adaptiveImage.GetType().GetProperty(imageSize).GetValue(adaptiveImage) as AdaptiveImages.Models.SingleImage;
                 foreach (var property in properties)
                 {
                     writer.WritePropertyName(FormatPropertyName(property));
-                    var val = singleImage.GetType().GetProperty(property).GetValue(singleImage);
+                    var val = singleImage?.GetType().GetProperty(property).GetValue(singleImage);
                     serializer.Serialize(writer, val);
                 }
                 writer.WriteEndObject();

@@ -17,18 +17,16 @@ namespace BrivoTra.Episerver.AdaptiveImages.Shell.Json
         {
             // The first spelling present wins, and a value that is not a string reads as null.
             var alternateText = (obj.AlternateText ?? obj.alternateText ?? obj.alternatetext)?.Value as string;
-            // A whole-number JSON value comes through as a long, which "as double?" turns into
-            // null, so an edge is only kept when written with a fraction, for example 10.0 rather
-            // than 10.
-            var bottom = (obj.Bottom ?? obj.bottom)?.Value as double?;
+            // Edges are read through the JSON token's own conversion, so whole numbers (0 or 1) are kept too.
+            var bottom = (double?)(obj.Bottom ?? obj.bottom);
             var filename = (obj.Filename ?? obj.filename)?.Value as string;
             // A missing or null height becomes 0 rather than null.
             var height = (int)((obj.Height ?? obj.height)?.Value ?? 0);
             var id = (obj.Id ?? obj.id)?.Value as string;
-            var left = (obj.Left ?? obj.left)?.Value as double?;
+            var left = (double?)(obj.Left ?? obj.left);
             var provider = (obj.Provider ?? obj.provider)?.Value as string;
-            var right = (obj.Right ?? obj.right)?.Value as double?;
-            var top = (obj.Top ?? obj.top)?.Value as double?;
+            var right = (double?)(obj.Right ?? obj.right);
+            var top = (double?)(obj.Top ?? obj.top);
             var width = (int)((obj.Width ?? obj.width)?.Value ?? 0);
 
             return new SingleImage()

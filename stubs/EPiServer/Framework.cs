@@ -119,7 +119,8 @@ namespace EPiServer.Framework.Initialization
         public InitializationEngine(params Assembly[] assemblies)
         {
             Assemblies = new[] { typeof(InitializationEngine).Assembly }.Concat(assemblies).Distinct().ToList();
-            var types = Assemblies.SelectMany(a => a.GetTypes())
+            var allTypes = Assemblies.SelectMany(a => a.GetTypes()).ToList();
+            var types = allTypes
                 .Where(t => t.IsDefined(typeof(InitializableModuleAttribute), false) && typeof(IInitializableModule).IsAssignableFrom(t))
                 .ToList();
             var ordered = new List<Type>();
@@ -143,7 +144,7 @@ namespace EPiServer.Framework.Initialization
             _modules.AddRange(ordered.Select(t => (IInitializableModule)Activator.CreateInstance(t)));
 
             // The CMS registers content types by their GUIDs, and refuses to start where two types share one.
-            var shared = Assemblies.SelectMany(a => a.GetTypes()).Where(t => t.IsDefined(typeof(ContentTypeAttribute), false))
+            var shared = allTypes.Where(t => t.IsDefined(typeof(ContentTypeAttribute), false))
                 .GroupBy(t => Guid.Parse(t.GetCustomAttribute<ContentTypeAttribute>().GUID)).FirstOrDefault(g => g.Count() > 1);
             if (shared != null)
             {

@@ -93,8 +93,8 @@ namespace BrivoTra.Episerver.AdaptiveImages.Controllers
 
             // Only content types built on SingleImage are scanned; the property check below then
             // narrows to AdaptiveImage values.
-            var usefulContent = contentTypeRepository.Load<SingleImage>();
-            var contentUsages = contentModelUsage.ListContentOfContentType(usefulContent);
+            var singleImageContentType = contentTypeRepository.Load<SingleImage>();
+            var contentUsages = contentModelUsage.ListContentOfContentType(singleImageContentType);
 
             // Distinct on the id collapses repeated usages of one item, so each item is loaded
             // once; the load is lazy and happens inside the loop.
@@ -105,7 +105,7 @@ namespace BrivoTra.Episerver.AdaptiveImages.Controllers
 
             // TotalCount is the raw usage count before de-duplication and matching, so it can
             // exceed the number of listed results.
-            var r = new Result
+            var result = new Result
             {
                 Provider = provider,
                 ImageId = imageId,
@@ -127,7 +127,7 @@ namespace BrivoTra.Episerver.AdaptiveImages.Controllers
                         (adaptiveImage?.Medium?.Provider == provider && (string.IsNullOrEmpty(imageId) || adaptiveImage.Medium.Id == imageId)) ||
                         (adaptiveImage?.Small?.Provider == provider && (string.IsNullOrEmpty(imageId) || adaptiveImage.Small.Id == imageId)))
                     {
-                        r.Content.Add(new ContentUseDetails
+                        result.Content.Add(new ContentUseDetails
                         {
                             ContentUrl = PageEditing.GetEditUrl(content.ContentLink),
                             ContentName = content.Name,
@@ -138,11 +138,11 @@ namespace BrivoTra.Episerver.AdaptiveImages.Controllers
             }
 
             sw.Stop();
-            r.Duration = sw.Elapsed.TotalSeconds;
+            result.Duration = sw.Elapsed.TotalSeconds;
 
             // The result reaches the view through ViewData because Index builds a fresh view
             // result.
-            ViewData["contentUses"] = r;
+            ViewData["contentUses"] = result;
             return Index();
         }
     }

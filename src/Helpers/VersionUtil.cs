@@ -17,9 +17,9 @@ namespace BrivoTra.Episerver.AdaptiveImages.Helpers
     {
         static VersionUtil()
         {
-            var a = typeof(VersionUtil).Assembly;
-            Version = FileVersionInfo.GetVersionInfo(a.Location).FileVersion;
-            var name = a.GetName();
+            var assembly = typeof(VersionUtil).Assembly;
+            Version = FileVersionInfo.GetVersionInfo(assembly.Location).FileVersion;
+            var name = assembly.GetName();
 
             Major = name.Version.Major;
             Minor = name.Version.Minor;

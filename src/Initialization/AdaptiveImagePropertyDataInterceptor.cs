@@ -50,10 +50,10 @@ namespace BrivoTra.Episerver.AdaptiveImages.Initialization
                 return propertyData.Block;
             }
 
-            var aa = property.GetCustomAttributes(typeof(CultureSpecificImageAttribute)).FirstOrDefault() as CultureSpecificImageAttribute;
+            var cultureSpecificImageAttribute = property.GetCustomAttributes(typeof(CultureSpecificImageAttribute)).FirstOrDefault() as CultureSpecificImageAttribute;
             var locale = parent as ILocalizable;
 
-            if (aa?.Images == true && aa?.AlternateText == true)
+            if (cultureSpecificImageAttribute?.Images == true && cultureSpecificImageAttribute?.AlternateText == true)
             {
                 // Both images and alternate text are culture specific
                 return propertyData.Block;
@@ -75,7 +75,7 @@ namespace BrivoTra.Episerver.AdaptiveImages.Initialization
                 .Get<IContent>(parentLink, locale.MasterLanguage).Property[propertyData.Name];
             var fallback = prop.Block;
 
-            if (aa?.Images == true)
+            if (cultureSpecificImageAttribute?.Images == true)
             {
                 // Images are localized, but not alternate text
                 // Copy localized image set
@@ -85,7 +85,7 @@ namespace BrivoTra.Episerver.AdaptiveImages.Initialization
                 return val;
             }
 
-            if (aa?.AlternateText == true)
+            if (cultureSpecificImageAttribute?.AlternateText == true)
             {
                 // Alternate text is localized, but not the images
                 // Extract alternate text from localized image set
@@ -101,7 +101,7 @@ namespace BrivoTra.Episerver.AdaptiveImages.Initialization
                 return val;
             }
 
-            if (aa == null || (!aa.Images && !aa.AlternateText))
+            if (cultureSpecificImageAttribute == null || (!cultureSpecificImageAttribute.Images && !cultureSpecificImageAttribute.AlternateText))
             {
                 // Some usage of CultureSpecific attribute that's unsupported
                 if (!locale.Language.Equals(locale.MasterLanguage))

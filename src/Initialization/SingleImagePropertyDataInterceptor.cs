@@ -59,10 +59,10 @@ namespace BrivoTra.Episerver.AdaptiveImages.Initialization
                 return propertyData.Block;
             }
 
-            var aa = property.GetCustomAttributes(typeof(CultureSpecificImageAttribute)).FirstOrDefault() as CultureSpecificImageAttribute;
+            var cultureSpecificImageAttribute = property.GetCustomAttributes(typeof(CultureSpecificImageAttribute)).FirstOrDefault() as CultureSpecificImageAttribute;
             var locale = parent as ILocalizable;
 
-            if (aa?.Images == true && aa?.AlternateText == true)
+            if (cultureSpecificImageAttribute?.Images == true && cultureSpecificImageAttribute?.AlternateText == true)
             {
                 // Both images and alternate text are culture specific
                 return propertyData.Block;
@@ -84,14 +84,14 @@ namespace BrivoTra.Episerver.AdaptiveImages.Initialization
                 .Get<IContent>(parentLink, locale.MasterLanguage).Property[propertyData.Name];
             var fallback = prop.Block;
 
-            if (aa?.Images == true)
+            if (cultureSpecificImageAttribute?.Images == true)
             {
                 // Copy alternate text from master language
                 val.AlternateText = fallback.AlternateText;
                 return val;
             }
 
-            if (aa?.AlternateText == true)
+            if (cultureSpecificImageAttribute?.AlternateText == true)
             {
                 // Extract alt text from current single image
                 string alt = val.AlternateText;
@@ -102,7 +102,7 @@ namespace BrivoTra.Episerver.AdaptiveImages.Initialization
                 return val;
             }
 
-            if (aa == null || (!aa.Images && !aa.AlternateText))
+            if (cultureSpecificImageAttribute == null || (!cultureSpecificImageAttribute.Images && !cultureSpecificImageAttribute.AlternateText))
             {
                 // Some usage of CultureSpecific attribute that's unsupported
                 return prop.Block;

@@ -158,22 +158,22 @@ namespace BrivoTra.Episerver.AdaptiveImages.Rendering
             {
                 // Default form factor cap is the large width; Medium and Small children of an
                 // AdaptiveImage use their own configured widths.
-                int? resolver = AddonSettings.LargeWidth;
+                int? formFactorMaxSize = AddonSettings.LargeWidth;
 
                 if (parentAdaptiveImage != null && Enum.TryParse(propertyInfo.Name, true, out FormFactor elementType))
                 {
                     switch (elementType)
                     {
                         case FormFactor.Medium:
-                            resolver = AddonSettings.MediumWidth;
+                            formFactorMaxSize = AddonSettings.MediumWidth;
                             break;
                         case FormFactor.Small:
-                            resolver = AddonSettings.SmallWidth;
+                            formFactorMaxSize = AddonSettings.SmallWidth;
                             break;
                     }
                 }
 
-                var targetWidth = new DefaultSizeResolver(maximumWidth, ignoreConstraints).GetTargetWidth(settings, sizeConstraint, proportionsConstraint, resolver);
+                var targetWidth = new DefaultSizeResolver(maximumWidth, ignoreConstraints).GetTargetWidth(settings, sizeConstraint, proportionsConstraint, formFactorMaxSize);
 
                 if (settings.Dimensions.Width != targetWidth)
                     settings.ResizeToWidth(targetWidth);

@@ -33,21 +33,21 @@ namespace BrivoTra.Episerver.AdaptiveImages.Rendering
             // No size constraints on form factor, getting smallest width out of the image width, the form factor max size and the max size
             if (sizeConstraint == null || sizeConstraint.MinimumWidth == 0 && sizeConstraint.MinimumHeight == 0)
             {
-                int[] params1;
+                int[] widths;
 
                 // There is no form factor constraint, don't take possible crop into account
                 if (imageRenderSettings.Resized || !formFactorMaxSize.HasValue)
                 {
                     // Once explicitly resized, the form factor cap is skipped so a requested width
                     // is only limited by the maximum and the image.
-                    params1 = new int[] { _maximumWidth, imageRenderSettings.Dimensions.Width, };
+                    widths = new int[] { _maximumWidth, imageRenderSettings.Dimensions.Width, };
                 }
                 else
                 {
-                    params1 = new int[] { _maximumWidth, imageRenderSettings.Dimensions.Width, formFactorMaxSize.Value };
+                    widths = new int[] { _maximumWidth, imageRenderSettings.Dimensions.Width, formFactorMaxSize.Value };
                 }
 
-                return params1.Min();
+                return widths.Min();
             }
 
             // Size constraints on form factor

@@ -83,11 +83,11 @@ namespace BrivoTra.Episerver.AdaptiveImages.Validation
                     var image = instance.Property[adaptiveImageProperty.Name]?.Value as AdaptiveImage;
                     var otherImage = publishedVersion.Property[adaptiveImageProperty.Name]?.Value as AdaptiveImage;
 
-                    string imageValue = otherImage?.ToJson(Newtonsoft.Json.Formatting.None) ?? "";
+                    string otherValue = otherImage?.ToJson(Newtonsoft.Json.Formatting.None) ?? "";
 
-                    string otherValue = image?.ToJson(Newtonsoft.Json.Formatting.None) ?? "";
+                    string imageValue = image?.ToJson(Newtonsoft.Json.Formatting.None) ?? "";
 
-                    if (otherValue.Equals(imageValue))
+                    if (imageValue.Equals(otherValue))
                     {
                         severity = ValidationErrorSeverity.Warning;
                         _logger.Debug($"Property '{adaptiveImageProperty.Name}' of content '{instance.Name}' with ID {instance.ContentLink.ID} is identical to the published version, treating any validation errors as warnings");
@@ -223,8 +223,8 @@ namespace BrivoTra.Episerver.AdaptiveImages.Validation
                 if (isImageCropped)
                 {
                     // Cropped images must strictly match their proportions, unless it's within 0.3% (of width) and 1 pixel (of height) of a match
-                    var cropAspectRatio = proportionsAspectRatio - (double)width / height;
-                    if (!(Math.Abs(cropAspectRatio) <= 0.003) && Math.Abs(cropAspectRatio * height) > 1)
+                    var aspectRatioDifference = proportionsAspectRatio - (double)width / height;
+                    if (!(Math.Abs(aspectRatioDifference) <= 0.003) && Math.Abs(aspectRatioDifference * height) > 1)
                     {
                         Errors.Add(new ValidationError
                         {
@@ -242,23 +242,23 @@ namespace BrivoTra.Episerver.AdaptiveImages.Validation
                     // Attempt to crop the image to match the proportions
                     var minWidth = sizeConstraint != null ? sizeConstraint.MinimumWidth : 1;
                     var minHeight = sizeConstraint != null ? sizeConstraint.MinimumHeight : 1;
-                    var crop1 = new CropSettings
+                    var cropByWidth = new CropSettings
                     {
                         Left = 0,
                         Top = 0,
                         Right = minWidth,
                         Bottom = (int)Math.Round(minWidth / proportionsAspectRatio, 0, MidpointRounding.ToEven)
                     };
-                    if (crop1.Width > image.Width || crop1.Height > image.Height || crop1.Width < minWidth || crop1.Height < minHeight)
+                    if (cropByWidth.Width > image.Width || cropByWidth.Height > image.Height || cropByWidth.Width < minWidth || cropByWidth.Height < minHeight)
                     {
-                        var crop2 = new CropSettings
+                        var cropByHeight = new CropSettings
                         {
                             Left = 0,
                             Top = 0,
                             Right = (int)Math.Round(minHeight * proportionsAspectRatio, 0, MidpointRounding.ToEven),
                             Bottom = minHeight
                         };
-                        if (crop2.Width > image.Width || crop2.Height > image.Height || crop2.Width < minWidth || crop2.Height < minHeight)
+                        if (cropByHeight.Width > image.Width || cropByHeight.Height > image.Height || cropByHeight.Width < minWidth || cropByHeight.Height < minHeight)
                         {
                             Errors.Add(new ValidationError
                             {

@@ -53,10 +53,10 @@ namespace BrivoTra.Episerver.AdaptiveImages.Validation
             // since other languages cannot change them.
             if (attribute == null || !attribute.Images)
             {
-                var ccdValidationContext = validationContext.ObjectInstance as ILocalizable;
+                var localizableContent = validationContext.ObjectInstance as ILocalizable;
                 // When the object is not ILocalizable both sides are null and equal, so validation
                 // goes on.
-                if (ccdValidationContext?.Language?.Name != ccdValidationContext?.MasterLanguage.Name)
+                if (localizableContent?.Language?.Name != localizableContent?.MasterLanguage.Name)
                 {
                     return null;
                 }

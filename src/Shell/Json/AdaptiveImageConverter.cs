@@ -73,8 +73,8 @@ namespace BrivoTra.Episerver.AdaptiveImages.Shell.Json
                 foreach (var property in properties)
                 {
                     writer.WritePropertyName(FormatPropertyName(property));
-                    var val = singleImage?.GetType().GetProperty(property).GetValue(singleImage);
-                    serializer.Serialize(writer, val);
+                    var propertyValue = singleImage?.GetType().GetProperty(property).GetValue(singleImage);
+                    serializer.Serialize(writer, propertyValue);
                 }
                 writer.WriteEndObject();
             }

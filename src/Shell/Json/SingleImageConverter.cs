@@ -51,14 +51,14 @@ namespace BrivoTra.Episerver.AdaptiveImages.Shell.Json
                 return null;
             }
             // Any token other than null must start an object here.
-            dynamic jo = JObject.Load(reader);
+            dynamic token = JObject.Load(reader);
 
-            if (jo == null)
+            if (token == null)
             {
                 return null;
             }
 
-            return Parse(jo);
+            return Parse(token);
         }
 
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
@@ -86,8 +86,8 @@ namespace BrivoTra.Episerver.AdaptiveImages.Shell.Json
                 writer.WritePropertyName(FormatPropertyName(propertyName));
                 // Each value is looked up by its property name, so the names in the list must
                 // match real SingleImage properties.
-                var value2 = singleImage.GetType().GetProperty(propertyName).GetValue(singleImage);
-                serializer.Serialize(writer, value2);
+                var propertyValue = singleImage.GetType().GetProperty(propertyName).GetValue(singleImage);
+                serializer.Serialize(writer, propertyValue);
             }
             writer.WriteEndObject();
         }

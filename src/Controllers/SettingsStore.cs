@@ -101,7 +101,9 @@ namespace BrivoTra.Episerver.AdaptiveImages.Controllers
             // Capabilities become a list of lowercase flag names, for example Search | Browse
             // gives ["search", "browse"]; an enum member valued zero always matches HasFlag and is
             // always listed.
-            var value = new
+            // Children recurse lazily at serialization time; a null Children list is sent as null,
+            // not an empty array.
+            return new
             {
                 option.Id,
                 option.DisplayName,
@@ -113,9 +115,6 @@ namespace BrivoTra.Episerver.AdaptiveImages.Controllers
                 Children = option.Children == null ? null : option.Children.Select(SerializeProviderOption),
                 option.SearchResultPageSize
             };
-            // Children recurse lazily at serialization time; a null Children list is sent as null,
-            // not an empty array.
-            return value;
         }
     }
 }

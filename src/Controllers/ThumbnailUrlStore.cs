@@ -23,7 +23,7 @@ namespace BrivoTra.Episerver.AdaptiveImages.Controllers
 
 
             // Proportions are used only when both parts are given; one alone is ignored.
-            var proportions = (proportionsX.HasValue && proportionsY.HasValue) ? new Core.Proportions(proportionsX.Value, proportionsY.Value) : null;
+            var proportions = (proportionsX.HasValue && proportionsY.HasValue) ? new Proportions(proportionsX.Value, proportionsY.Value) : null;
             // Zero, negative or null edges all become null, so only positive values count as a
             // crop.
             var cropSettings = new CropSettings { Top = (top > 0) ? top : null, Left = (left > 0) ? left : null, Bottom = (bottom > 0) ? bottom : null, Right = (right > 0) ? right : null };

@@ -19,7 +19,7 @@ namespace BrivoTra.Episerver.AdaptiveImages.Core
         public int X { get; private set; }
         public int Y { get; private set; }
 
-        public double Ratio => Y > 0 ? (double) X / (double) Y : 0;
+        public double Ratio => Y > 0 ? (double)X / Y : 0;
 
         public static Proportions Normalize(int width, int height)
         {

@@ -12,9 +12,7 @@ namespace BrivoTra.Episerver.AdaptiveImages.Initialization
         public void Initialize(InitializationEngine context)
         {
             // Register the core image provider for Episerver media
-            var factory = ImageProviderFactory.Instance;
-
-            factory.Register(new EpiserverImageProvider());
+            ImageProviderFactory.Instance.Register(new EpiserverImageProvider());
         }
 
         public void Uninitialize(InitializationEngine context)

@@ -155,8 +155,7 @@ namespace BrivoTra.Episerver.AdaptiveImages.Models
                    && other.Width == this.Width
                    && other.Left == this.Left
                    && other.Right == this.Right
-                   && other.Top == this.Top
-                   && other.Bottom == this.Bottom;
+                   && other.Top == this.Top;
         }
     }
 }

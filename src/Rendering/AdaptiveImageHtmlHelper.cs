@@ -209,7 +209,7 @@ namespace BrivoTra.Episerver.AdaptiveImages.Rendering
             tag.MergeAttribute("alt", settings.AlternateText ?? "");
             if (!string.IsNullOrWhiteSpace(settings.CssClass)) tag.MergeAttribute("class", settings.CssClass);
 
-            tag.MergeAttribute("src", imageUrl.ToString());
+            tag.MergeAttribute("src", imageUrl);
             if (settings.LazyLoad) tag.MergeAttribute("loading", "lazy");
 
             return new MvcHtmlString(tag.ToString());

@@ -36,7 +36,7 @@ namespace BrivoTra.Episerver.AdaptiveImages.Validation
         /// </summary>
         public int Y { get; }
 
-        public double Ratio => Y > 0 ? (double) X / (double) Y : 0;
+        public double Ratio => Y > 0 ? (double)X / Y : 0;
 
         public override string ToString() => $"{X}x{Y}";
     }

@@ -40,15 +40,12 @@ namespace BrivoTra.Episerver.AdaptiveImages.Shell.Json
 
       
             // A missing variant is left null.
-            var model = new AdaptiveImages.Models.AdaptiveImage
+            return new AdaptiveImages.Models.AdaptiveImage
             {
                 Large = large != null ? SingleImageConverter.Parse(large) : null,
                 Medium = medium != null ? SingleImageConverter.Parse(medium) : null,
                 Small = small != null ? SingleImageConverter.Parse(small) : null,
             };
-
-
-            return model;
         }
 
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)

@@ -12,6 +12,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Web.Mvc;
+using BrivoTra.Episerver.AdaptiveImages.Configuration;
 using BrivoTra.Episerver.AdaptiveImages.Models;
 using BrivoTra.Episerver.AdaptiveImages.Providers;
 
@@ -21,7 +22,7 @@ namespace BrivoTra.Episerver.AdaptiveImages.Controllers
     /// An administrative GUI for looking up where and how images are used across all content
     /// </summary>
     [GuiPlugIn(Area = PlugInArea.AdminMenu, Url = "~/AdaptiveImagesAdmin", DisplayName = "Adaptive Images")]
-    [Authorize(Roles = "CmsAdmins, AdaptiveImagesAdmins")]
+    [Authorize(Roles = AuthorizeGroups.Admins)]
     public class AdaptiveImagesAdminController : Controller
     {
         /// <summary>

@@ -1,5 +1,6 @@
 using EPiServer.Framework;
 using EPiServer.Framework.Initialization;
+using BrivoTra.Episerver.AdaptiveImages.Configuration;
 using BrivoTra.Episerver.AdaptiveImages.Providers;
 using BrivoTra.Episerver.AdaptiveImages.Providers.Episerver;
 
@@ -17,7 +18,7 @@ namespace BrivoTra.Episerver.AdaptiveImages.Initialization
 
         public void Uninitialize(InitializationEngine context)
         {
-            ImageProviderFactory.Instance.Remove("episerver");
+            ImageProviderFactory.Instance.Remove(AddonSettings.EpiserverImageProviderName);
         }
     }
 }

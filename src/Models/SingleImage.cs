@@ -47,7 +47,7 @@ namespace BrivoTra.Episerver.AdaptiveImages.Models
                 throw new ArgumentException($"Failed to resolve GUID for content reference '{contentLink.ID}'", e);
             }
 
-            var provider = ImageProviderFactory.Instance.Resolve("episerver");
+            var provider = ImageProviderFactory.Instance.Resolve(AddonSettings.EpiserverImageProviderName);
 
             if (provider == null)
             {

@@ -6,6 +6,7 @@ using System.ComponentModel.DataAnnotations;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
+using EPiServer.Cms.Shell;
 using EPiServer.Core;
 using EPiServer.DataAbstraction;
 using EPiServer.ServiceLocation;
@@ -77,12 +78,10 @@ namespace EPiServer
                 _content[content.ContentLink.ID] = languages = new Dictionary<string, IContent>();
             }
 
-            languages[LanguageOf(content)] = content;
+            languages[content.LanguageBranch()] = content;
             PublishedContent?.Invoke(this, new ContentEventArgs(content));
             return content.ContentLink;
         }
-
-        private static string LanguageOf(IContent content) => (content as ILocalizable)?.Language?.Name ?? "";
 
         private static IEnumerable<string> Validate(IContent content)
         {

@@ -25,7 +25,7 @@ namespace BrivoTra.Episerver.AdaptiveImages.Delivery
                 query.Add($"width={width}&height={height}");
             }
 
-            if (settings.Cropping.HasValue && settings.Cropping.WouldAffectImage(image))
+            if (settings.Cropping.WouldAffectImage(image))
             {
                 cropTop = settings.Cropping.Top ?? 0;
                 cropRight = settings.Cropping.Right.Value;

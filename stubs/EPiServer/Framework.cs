@@ -119,7 +119,7 @@ namespace EPiServer.Framework.Initialization
         public InitializationEngine(params Assembly[] assemblies)
         {
             Assemblies = new[] { typeof(InitializationEngine).Assembly }.Concat(assemblies).Distinct().ToList();
-            var allTypes = Assemblies.SelectMany(a => a.GetTypes()).ToList();
+            var allTypes = Assemblies.SelectMany(ContentRepository.LoadableTypes).ToList();
             var types = allTypes
                 .Where(t => t.IsDefined(typeof(InitializableModuleAttribute), false) && typeof(IInitializableModule).IsAssignableFrom(t))
                 .ToList();
